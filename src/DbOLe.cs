@@ -135,7 +135,7 @@ namespace Edits
         {
             try
             {
-                return "";
+                return System.Configuration.ConfigurationManager.AppSettings[appsetting] ?? "";
             }
             catch (System.Exception ex)
             {

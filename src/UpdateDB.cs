@@ -85,8 +85,7 @@ namespace Edits
             if (ds.Tables.Count <= 0) return "No Tables";
 
             string st = "AGENT REFERRAL INFORMATION" + Environment.NewLine + Environment.NewLine;
-            // Date.ToString() includes a midnight time, formatted in the current culture.
-            st = st + "Spoke to on: " + DateTime.Now.Date.ToString() + Environment.NewLine;
+            st = st + "Spoke to on: " + DateTime.Now.Date.ToShortDateString() + Environment.NewLine;
             st = st + "Interest Level: Very High" + Environment.NewLine;
 
             try
@@ -159,6 +158,8 @@ namespace Edits
         {
             try
             {
+                string cs = GetAppSetting("ConnString");
+                if (cs.Length > 0) return cs;
                 // Uses integrated Windows authentication, so access depends on the account running
                 // the program.
                 return "Data Source=sqlhost.example\\SQL2008R286;Initial Catalog=UEL;Trusted_Connection=True;";
@@ -174,7 +175,7 @@ namespace Edits
         {
             try
             {
-                return "";
+                return System.Configuration.ConfigurationManager.AppSettings[appsetting] ?? "";
             }
             catch (System.Exception ex)
             {
