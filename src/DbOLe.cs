@@ -84,7 +84,11 @@ namespace Edits
         {
             try
             {
-                if (conn.State != ConnectionState.Open) OpenConnection(ref conn);
+                if (conn.State != ConnectionState.Open)
+                {
+                    string o = OpenConnection(ref conn);
+                    if (o.Length > 0) return o;
+                }
                 using (OleDbConnection con = conn)
                 {
                     OleDbCommand cmd = new OleDbCommand(queryString, conn);
@@ -102,15 +106,15 @@ namespace Edits
         private OleDbConnection conn = new OleDbConnection();
 
         /// <summary>
-        /// Trims the path back to the folder that holds "bin". For example, "C:\App\bin\Debug\"
-        /// becomes "C:\App". The character before "bin" is dropped too. The path is unchanged if
-        /// "bin" is absent or at the very start.
+        /// Trims the path back to the folder that holds the last "bin" folder. For example,
+        /// "C:\App\bin\Debug\" becomes "C:\App". The path is unchanged if there is no "bin"
+        /// folder or it is at the very start.
         /// </summary>
         private string getpath()
         {
             string curdir = AppDomain.CurrentDomain.BaseDirectory;
-            int ind = curdir.IndexOf("bin");
-            if (ind > 0) curdir = curdir.Substring(0, ind - 1);
+            int ind = curdir.LastIndexOf(System.IO.Path.DirectorySeparatorChar + "bin" + System.IO.Path.DirectorySeparatorChar);
+            if (ind > 0) curdir = curdir.Substring(0, ind);
             return curdir;
         }
 

@@ -139,7 +139,11 @@ namespace Edits
         {
             try
             {
-                if (conn.State != ConnectionState.Open) OpenConnection(ref conn);
+                if (conn.State != ConnectionState.Open)
+                {
+                    string o = OpenConnection(ref conn);
+                    if (o.Length > 0) return o;
+                }
                 using (SqlConnection con = conn)
                 {
                     SqlCommand cmd = new SqlCommand(queryString, conn);

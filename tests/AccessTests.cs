@@ -49,6 +49,22 @@ namespace Edits.Tests
         {
             string dir = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../.."));
             Assert.Contains("Data Source=" + dir + "\\UEL.accdb;", db.GetConnString(false));
+
+            // Installed under a folder whose name holds "bin" too.
+            dir = Path.Combine(Path.GetTempPath(), "Robin", "App");
+            string bin = Path.Combine(dir, "bin", "Debug") + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(bin);
+            foreach (string f in new[] { "Edits.dll", "Edits.Tests.dll" })
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, f), bin + f, true);
+            AppDomain domain = AppDomain.CreateDomain("Robin", null, new AppDomainSetup { ApplicationBase = bin });
+            domain.DoCallBack(ConnStringInDomain);
+            Assert.Contains("Data Source=" + dir + "\\UEL.accdb;", (string)domain.GetData("ConnString"));
+            AppDomain.Unload(domain);
+        }
+
+        private static void ConnStringInDomain()
+        {
+            AppDomain.CurrentDomain.SetData("ConnString", new DbOLe().GetConnString(false));
         }
     }
 }
