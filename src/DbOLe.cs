@@ -55,8 +55,7 @@ namespace Edits
             }
             catch (System.Exception ex)
             {
-                string m = ex.Message;
-                return m;
+                return ex.Message;
             }
             return "";
         }
@@ -98,8 +97,7 @@ namespace Edits
             }
             catch (System.Exception ex)
             {
-                string m = ex.Message;
-                return m;
+                return ex.Message;
             }
         }
 
@@ -164,8 +162,7 @@ namespace Edits
             }
             catch (System.Exception ex)
             {
-                string m = ex.Message;
-                return m;
+                return ex.Message;
             }
         }
 
@@ -184,8 +181,7 @@ namespace Edits
             }
             catch (System.Exception ex)
             {
-                string m = ex.Message;
-                return m;
+                return ex.Message;
             }
         }
 
@@ -203,8 +199,7 @@ namespace Edits
             }
             catch (System.Exception ex)
             {
-                string m = ex.Message;
-                return m;
+                return ex.Message;
             }
         }
     }

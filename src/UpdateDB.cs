@@ -45,8 +45,7 @@ namespace Edits
             }
             catch (System.Exception ex)
             {
-                string m = ex.Message;
-                return m;
+                return ex.Message;
             }
             return "";
         }
@@ -116,8 +115,7 @@ namespace Edits
             {
                 da.Dispose();
                 ds.Dispose();
-                string m = ex.Message;
-                return m;
+                return ex.Message;
             }
         }
 
@@ -153,8 +151,7 @@ namespace Edits
             }
             catch (System.Exception ex)
             {
-                string m = ex.Message;
-                return m;
+                return ex.Message;
             }
         }
 
@@ -202,8 +199,7 @@ namespace Edits
             }
             catch (System.Exception ex)
             {
-                string m = ex.Message;
-                return m;
+                return ex.Message;
             }
         }
 
@@ -218,8 +214,7 @@ namespace Edits
             }
             catch (System.Exception ex)
             {
-                string m = ex.Message;
-                return m;
+                return ex.Message;
             }
         }
 
@@ -237,8 +232,7 @@ namespace Edits
             }
             catch (System.Exception ex)
             {
-                string m = ex.Message;
-                return m;
+                return ex.Message;
             }
         }
 
