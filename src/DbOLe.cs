@@ -46,11 +46,8 @@ namespace Edits
             {
                 if (ds.Tables[0].Rows.Count > 0)
                 {
-                    if (ds.Tables[0].Rows.Count > 0)
-                    {
-                        DataRow r = ds.Tables[0].Rows[0];
-                        return r[0].ToString();
-                    }
+                    DataRow r = ds.Tables[0].Rows[0];
+                    return r[0].ToString();
                 }
             }
             catch (System.Exception ex)
@@ -68,7 +65,7 @@ namespace Edits
         {
             try
             {
-                int ret = Convert.ToInt32(val);
+                Convert.ToInt32(val);
                 return true;
             }
             catch
