@@ -92,7 +92,7 @@ namespace Edits
  
                     // Reads exactly columns 0 to 42, matching the 43 labels. A table with fewer
                     // columns throws, and the message is returned instead.
-                    for (ind=0; ind <= 42; ind++)
+                    for (ind=0; ind <= fields.Length - 1; ind++)
                     {
                         // DBNull is not null, but its text is empty, so empty values are still
                         // skipped by the length check below.
