@@ -119,8 +119,8 @@ namespace Edits
             {
                 // The Access file must sit in the folder getpath returns. Opening it needs the ACE
                 // 12.0 OLE DB provider installed.
-                string AssemblyDirectory = getpath() + "\\UEL.accdb";
-                string ConnString = @"Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + AssemblyDirectory + ";Persist Security Info=False; Jet OLEDB:Database Password=<DATABASE_PASSWORD>;";
+                string dbfile = getpath() + "\\UEL.accdb";
+                string ConnString = @"Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + dbfile + ";Persist Security Info=False; Jet OLEDB:Database Password=<DATABASE_PASSWORD>;";
                 return ConnString;
             }
             catch (System.Exception ex)
